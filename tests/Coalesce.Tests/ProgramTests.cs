@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using Xunit;
@@ -10,7 +11,7 @@ namespace LORVIVIO.Pipeline.Animation.Coalesce.Tests
     /// </summary>
     public sealed class ProgramTests : IDisposable
     {
-        private readonly string m_root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        private readonly string m_root = Path.Combine(Path.GetTempPath(), "Coalesce " + Guid.NewGuid().ToString());
 
         public ProgramTests()
         {
@@ -70,7 +71,17 @@ namespace LORVIVIO.Pipeline.Animation.Coalesce.Tests
             MakeFile("pool/run@male@1/run.anim", "run");
 
             string output;
-            Assert.Equal(0, RunPool(out output));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(0, RunPool(out output));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Contains("-compressionrotation=0.0005 ", output);
             Assert.Contains("-compressionrules=111213 ", output);
             Assert.Contains("-compressionrules=2122 ", output);
             Assert.Contains("-skel=" + skeleton + " ", output);
@@ -78,6 +89,10 @@ namespace LORVIVIO.Pipeline.Animation.Coalesce.Tests
             Assert.Equal("walk b", ReadOutput("walk_b.anim"));
             Assert.Equal("walk clip", ReadOutput("walk.clip"));
             Assert.Equal("run", ReadOutput("run.anim"));
+
+            MakeFile("pool/walk@male@0/walk.clip", "walk clip 2");
+            Assert.Equal(0, RunPool(out output));
+            Assert.Equal("walk clip 2", ReadOutput("walk.clip"));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using LORVIVIO.Base.OS;
 
@@ -99,7 +100,7 @@ namespace LORVIVIO.Pipeline.Animation.Coalesce
                 {
                     string outputFile = Path.GetFileName(animCompositeAnim);
                     outputFile = Path.Combine(outputDir, outputFile);
-                    string arguments = String.Format("-anim={0} -skel={1} -out={2} -maxblocksize={3} -compressionrotation={4} -compressiontranslation={5} -compressionscale={6} -compressiondefault={7} -compressioncost={8} -decompressioncost={9} -compressionrules={10} -nopopups",
+                    string arguments = String.Format(CultureInfo.InvariantCulture, "-anim=\"{0}\" -skel=\"{1}\" -out=\"{2}\" -maxblocksize={3} -compressionrotation={4} -compressiontranslation={5} -compressionscale={6} -compressiondefault={7} -compressioncost={8} -decompressioncost={9} -compressionrules={10} -nopopups",
                         animCompositeAnim,
                         skeletonFile,
                         outputFile,
@@ -137,7 +138,7 @@ namespace LORVIVIO.Pipeline.Animation.Coalesce
                 {
                     string outputFile = Path.GetFileName(clipFile);
                     outputFile = Path.Combine(outputDir, outputFile);
-                    File.Copy(clipFile, outputFile);
+                    File.Copy(clipFile, outputFile, true);
                 }
             }
 
