@@ -7,7 +7,8 @@ using Xunit;
 namespace LORVIVIO.Pipeline.Animation.Coalesce.Tests
 {
     /// <summary>
-    /// Runs Coalesce's entry point, as the program runs it, on a pool made in a temporary folder.
+    /// Runs Coalesce's entry point, as the program runs it, on a pool made in a temporary folder
+    /// whose name has a space, under a culture that writes decimal commas.
     /// </summary>
     public sealed class ProgramTests : IDisposable
     {
@@ -47,7 +48,9 @@ namespace LORVIVIO.Pipeline.Animation.Coalesce.Tests
             };
             StringWriter writer = new StringWriter();
             TextWriter console = Console.Out;
+            CultureInfo culture = CultureInfo.CurrentCulture;
             Console.SetOut(writer);
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             try
             {
                 return (int)Assembly.Load("Coalesce").EntryPoint.Invoke(null, new object[] { args });
@@ -55,6 +58,7 @@ namespace LORVIVIO.Pipeline.Animation.Coalesce.Tests
             finally
             {
                 Console.SetOut(console);
+                CultureInfo.CurrentCulture = culture;
                 output = writer.ToString();
             }
         }
@@ -71,16 +75,7 @@ namespace LORVIVIO.Pipeline.Animation.Coalesce.Tests
             MakeFile("pool/run@male@1/run.anim", "run");
 
             string output;
-            CultureInfo culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-            try
-            {
-                Assert.Equal(0, RunPool(out output));
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = culture;
-            }
+            Assert.Equal(0, RunPool(out output));
             Assert.Contains("-compressionrotation=0.0005 ", output);
             Assert.Contains("-compressionrules=111213 ", output);
             Assert.Contains("-compressionrules=2122 ", output);
