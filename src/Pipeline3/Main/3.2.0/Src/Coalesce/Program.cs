@@ -12,7 +12,7 @@ namespace LORVIVIO.Pipeline.Animation.Coalesce
     /// </summary>
     sealed class Program
     {
-		#region Constants \
+        #region Constants
         private static readonly int EXIT_SUCCESS = 0;
         private static readonly int EXIT_ERROR = 1;
         private static readonly string OPTION_COMPRESS_EXE = "compress";
