@@ -67,8 +67,8 @@ namespace LORVIVIO.Pipeline.Animation.Coalesce
 
             foreach (string contentDir in contentDirs)
             {
-                string dirPath = Path.GetFileName(contentDir);
-                string[] dirTokens = dirPath.Split(new char[] { '@' });
+                string dirName = Path.GetFileName(contentDir);
+                string[] dirTokens = dirName.Split(new char[] { '@' });
                 string templateTxtPath = Path.Combine(templatePath, dirTokens[0] + ".txt");
                 string skeletonFile = Path.Combine(skeletonPath, dirTokens[1] + ".skel");
                 int templateDistValue = Convert.ToInt32(dirTokens[2]);
